@@ -36,8 +36,9 @@ public static class Program
     {
         Load();
         var chest = Build("piece_chest", new Vector3(2, 0, 0), 42, true);
-        chest.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_creatorIndex, 7, false);
-        chest.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_creatorName, "Other");
+        var record = chest.GetComponent<ZNetView>().GetZDO();
+        record.Set(ZDOVars.s_creatorIndex, 7, false);
+        record.Set(ZDOVars.s_creatorName, "Other");
         Build("piece_chest", new Vector3(3, 0, 0), 0, true);
         Build("dungeon_chest", new Vector3(4, 0, 0), 0, true);
         Build("piece_chest", new Vector3(15, 0, 0), 0, true);

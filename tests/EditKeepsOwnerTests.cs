@@ -52,8 +52,9 @@ public class EditKeepsOwnerTests
     public void MovedPieceKeepsBuilder()
     {
         var original = Program.Build("piece_chest", NewSpot(), 42, true);
-        original.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_creatorIndex, 7, false);
-        original.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_creatorName, "Other");
+        var record = original.GetComponent<ZNetView>().GetZDO();
+        record.Set(ZDOVars.s_creatorIndex, 7, false);
+        record.Set(ZDOVars.s_creatorName, "Other");
 
         var copy = Move(original);
 
@@ -69,8 +70,9 @@ public class EditKeepsOwnerTests
     public void MoveCopiesLongIndexAndSkipsEmptyName()
     {
         var original = Program.Build("piece_chest", NewSpot(), 42, true);
-        original.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_creatorIndex, 7L);
-        original.GetComponent<ZNetView>().GetZDO().Set(ZDOVars.s_creatorName, "");
+        var record = original.GetComponent<ZNetView>().GetZDO();
+        record.Set(ZDOVars.s_creatorIndex, 7L);
+        record.Set(ZDOVars.s_creatorName, "");
 
         var zdo = Move(original).GetComponent<ZNetView>().GetZDO();
 
