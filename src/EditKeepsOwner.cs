@@ -170,8 +170,9 @@ public class FixCreatorCommand : ConsoleCommand
         var me = Player.m_localPlayer;
         if (!me) return;
         float radius = 10f;
-        if (args.Length > 0)
-            float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out radius);
+        if (args.Length > 0
+            && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float parsed))
+            radius = parsed;
         // Radius is kept between 1 and 50 metres, e.g. "200" becomes 50.
         radius = Mathf.Clamp(radius, 1f, 50f);
 
