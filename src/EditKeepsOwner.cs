@@ -130,17 +130,17 @@ public class EditKeepsOwner : BaseUnityPlugin
         to.Set(ZDOVars.s_creator, from.GetLong(ZDOVars.s_creator, 0L));
         // int.MinValue serves as the "absent" marker, so a stored index equal to it is treated as
         // missing.
-        int serverIndex = from.GetInt(ZDOVars.s_creatorIndex, int.MinValue);
-        if (serverIndex != int.MinValue)
+        int intIndex = from.GetInt(ZDOVars.s_creatorIndex, int.MinValue);
+        if (intIndex != int.MinValue)
         {
             // Written with the same key as an int, matching how it was read.
-            to.Set(ZDOVars.s_creatorIndex, serverIndex, false);
+            to.Set(ZDOVars.s_creatorIndex, intIndex, false);
         }
         else
         {
             // Fall back to an index stored as a long.
-            long localIndex = from.GetLong(ZDOVars.s_creatorIndex, long.MinValue);
-            if (localIndex != long.MinValue) to.Set(ZDOVars.s_creatorIndex, localIndex);
+            long longIndex = from.GetLong(ZDOVars.s_creatorIndex, long.MinValue);
+            if (longIndex != long.MinValue) to.Set(ZDOVars.s_creatorIndex, longIndex);
         }
         string name = from.GetString(ZDOVars.s_creatorName, null);
         // An empty or missing name is not copied, leaving the copy's own value.
