@@ -153,8 +153,7 @@ public class EditKeepsOwner : BaseUnityPlugin
         // Without a local player, such as on a dedicated server, no builder is given and false is
         // returned.
         if (!me) return false;
-        PlatformUserID userId = PlatformManager.DistributionPlatform.LocalUser.PlatformUserID;
-        piece.SetCreator(me.GetPlayerID(), userId);
+        piece.SetCreator(me.GetPlayerID(), PlatformManager.DistributionPlatform.LocalUser.PlatformUserID);
         return true;
     }
 }
